@@ -565,7 +565,7 @@ namespace GALLANIX.WebServer.Controllers
             var req = new WorkflowMsg.StartWorkflow();
             req.workflow = new CvEntitiesMsg.WorkflowEntity();
             req.workflow.workflowName = workflowName;
-            req.options = reqInput;
+            req.options = GetWorkflowReqMessage(reqInput);
             req.outputFormat = isJSONResponse() ? WorkflowMsg.OutputFormat.eJSON : WorkflowMsg.OutputFormat.eXML;
             return executeStartWorkflow(req, true);
         }
