@@ -541,7 +541,10 @@ namespace GALLANIX.WebServer.Controllers
             var optionFilterList = new List<OptionFilter>();
             var clientSideFilterList = new List<TaskOperationType>();
             int wfId = 0;
-            int.TryParse(workflowId, out wfId);
+            if (!int.TryParse(workflowId, out wfId))
+            {
+                return BadRequest("invalid workflow id");
+            }
             clientSideFilterList.Add(TaskOperationType.eExecuteWorkflow);
             if (drGroupId != null && drGroupId != String.Empty)
             {
@@ -577,7 +580,7 @@ namespace GALLANIX.WebServer.Controllers
             var inputDoc = new XElement("inputs");
             foreach (string key in qp.Keys)
             {
-                inputDoc.Add(new XElement(key, qp[key]));
+                inputDoc.Add(new XElement(System.Xml.XmlConvert.EncodeLocalName(key), qp[key]));
             }
 
             var req = new WorkflowMsg.StartWorkflow();
