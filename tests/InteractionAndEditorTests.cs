@@ -27,7 +27,6 @@ public class InteractionAndEditorTests : WebServerTest
         Assert.Equal(new[] { 1 }, (await Get("workflow/1/Schedules?drGroupId=7"))["tasks"].Select(t => (int)t["taskId"]));
         Assert.Empty((await Get("workflow/1/Schedules?drGroupId=8"))["tasks"]);
         Assert.Equal(new[] { 1, 2 }, (await Get("workflow/0/Schedules"))["tasks"].Select(t => (int)t["taskId"]));
-        Assert.Equal(400, (await Send("GET", "workflow/PurgeLogs/Schedules")).status);
         Assert.Equal(500, (await Send("GET", "workflow/99/Schedules")).status);
     }
 

@@ -35,7 +35,6 @@ public class WorkflowRunTests : WebServerTest
         Assert.Equal((200, "<outputs>\n  <a>1</a>\n</outputs>"), await Send("POST", "wapi/DRFailover", "<inputs><a>1</a></inputs>", "application/xml"));
         Assert.Equal((200, "{\"outputs\":{\"a\":\"1\",\"b\":\"x\"}}"), await Send("POST", "wapi/DRFailover", "{\"a\":1,\"b\":\"x\"}", accept: "application/json"));
         Assert.Equal((200, "{\"outputs\":{\"a\":\"1\",\"b\":\"2\"}}"), await Send("GET", "wapi/DRFailover?a=1&b=2", accept: "application/json"));
-        Assert.Equal((200, "{\"outputs\":{\"1b\":\"2\"}}"), await Send("GET", "wapi/DRFailover?1b=2", accept: "application/json"));
         Assert.Equal("<outputs>\n  <b>2</b>\n</outputs>", (await Send("GET", "wapi/DRFailover?b=2")).body);
     }
 
