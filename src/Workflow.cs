@@ -38,7 +38,7 @@ namespace GALLANIX.WebServer.Controllers
 
             base.WebSessionInfo.GetLoggedInUserInfo(out Guid sessionId_notused, out LoggedInUserId, out LoggedInUsername);
 
-            CurrentLocaleId = Convert.ToInt32(base.WebSessionInfo.LocaleId);
+            CurrentLocaleId = base.WebSessionInfo.LocaleId;
         }
 
         #region WORKFLOW GUI-2.0 REST APIS
@@ -58,7 +58,7 @@ namespace GALLANIX.WebServer.Controllers
             }
 
             var resp = ProcessMessage(req, LoggedInUserId, CurrentLocaleId);
-            if (resp is EVGuiMsg.GenericResp && (resp as EVGuiMsg.GenericResp) != null)
+            if (resp is EVGuiMsg.GenericResp)
             {
                 // return error response
                 return StatusCode(500, resp);
@@ -158,8 +158,7 @@ namespace GALLANIX.WebServer.Controllers
                 var defResp = ProcessMessage(defRequest, LoggedInUserId, CurrentLocaleId);
 
                 // if not cloneable, just return
-                var respType = defResp.GetType();
-                if (respType != typeof(WorkflowMsg.WorkflowDefinition))
+                if (defResp.GetType() != typeof(WorkflowMsg.WorkflowDefinition))
                 {
                     return StatusCode(500, defResp);
                 }
@@ -171,7 +170,7 @@ namespace GALLANIX.WebServer.Controllers
                 newWk.workflowId = 0;
 
                 var resp = ProcessMessage(newWk, LoggedInUserId, CurrentLocaleId);
-                if (resp is EVGuiMsg.GenericResp && (resp as EVGuiMsg.GenericResp) != null)
+                if (resp is EVGuiMsg.GenericResp)
                 {
                     // return error response
                     return StatusCode(500, resp);
@@ -188,7 +187,7 @@ namespace GALLANIX.WebServer.Controllers
         {
             // process the message usually without any special handling
             var resp = ProcessMessage(request, LoggedInUserId, CurrentLocaleId);
-            if (resp is EVGuiMsg.GenericResp && (resp as EVGuiMsg.GenericResp) != null)
+            if (resp is EVGuiMsg.GenericResp)
             {
                 // return error response
                 return StatusCode(500, resp);
@@ -351,7 +350,7 @@ namespace GALLANIX.WebServer.Controllers
             req.filter = InteractionFilter.eNone;
 
             var resp = ProcessMessage(req, LoggedInUserId, CurrentLocaleId);
-            if (resp is EVGuiMsg.GenericResp && (resp as EVGuiMsg.GenericResp) != null)
+            if (resp is EVGuiMsg.GenericResp)
             {
                 // return error response
                 return StatusCode(500, resp);
@@ -373,7 +372,7 @@ namespace GALLANIX.WebServer.Controllers
             req.interactionId = interactionId;
 
             var resp = ProcessMessage(req, LoggedInUserId, CurrentLocaleId);
-            if (resp is EVGuiMsg.GenericResp && (resp as EVGuiMsg.GenericResp) != null)
+            if (resp is EVGuiMsg.GenericResp)
             {
                 // return error response
                 return StatusCode(500, resp);
@@ -394,7 +393,7 @@ namespace GALLANIX.WebServer.Controllers
             GetInteractionOverviewReq request = new GetInteractionOverviewReq();
 
             var resp = ProcessMessage(request, LoggedInUserId, CurrentLocaleId);
-            if (resp is EVGuiMsg.GenericResp && (resp as EVGuiMsg.GenericResp) != null)
+            if (resp is EVGuiMsg.GenericResp)
             {
                 // return error response
                 return StatusCode(500, resp);
@@ -644,7 +643,7 @@ namespace GALLANIX.WebServer.Controllers
             request.exportOnly = definitionOnly;
 
             var resp = ProcessMessage(request, LoggedInUserId, CurrentLocaleId);
-            if (resp is EVGuiMsg.GenericResp && (resp as EVGuiMsg.GenericResp) != null)
+            if (resp is EVGuiMsg.GenericResp)
             {
                 // return error response
                 return StatusCode(500, resp);
