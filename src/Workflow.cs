@@ -718,8 +718,8 @@ namespace GALLANIX.WebServer.Controllers
 
         private bool isJSONContent()
         {
-            var acceptType = base.GetConvertHeaderValue<string>("Content-Type", "application/xml");
-            return acceptType == null ? false : acceptType.Contains("application/json");
+            var contentType = base.GetConvertHeaderValue<string>("Content-Type", "application/xml");
+            return contentType == null ? false : contentType.Contains("application/json");
         }
 
         private IActionResult executeStartWorkflow(WorkflowMsg.StartWorkflow request, bool outputOnly)
